@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Remember_v
+{
+    public partial class App : Application
+    {
+    }
+}
