@@ -138,8 +138,6 @@ namespace Remember_v
                             ret = dt.Rows[i]["TextRemm"].ToString();
                             OperateMyDB.DeleteRowNumber((int)dt.Rows[i]["NumberID"]);
                         }
-                        else 
-                            return string.Empty;
                     }
                     return ret;
                 }

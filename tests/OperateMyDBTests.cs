@@ -67,18 +67,21 @@ public class OperateMyDBTests : IDisposable
         Assert.Equal("future", Assert.Single(rows)["TextRemm"]);
     }
 
-    [Fact]
-    public void DueNote_IsReturnedOnceAndDeleted()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void DueNote_IsReturnedAndDeletedBesideANoteNotDue(bool dueFirst)
     {
         var now = StartOfRoomySecond();
-        OperateMyDB.InsertRow("due now", now);
+        if (dueFirst) OperateMyDB.InsertRow("due now", now);
+        OperateMyDB.InsertRow("later", now.AddHours(1));
+        if (!dueFirst) OperateMyDB.InsertRow("due now", now);
 
         Assert.Equal("due now", OperateMyDB.ReadandPlay);
-        Assert.Equal(0, OperateMyDB.CountRow);
+        Assert.Equal("later", Assert.Single(Rows())["TextRemm"]);
 
-        OperateMyDB.InsertRow("later", now.AddHours(1));
         Assert.Equal(string.Empty, OperateMyDB.ReadandPlay);
-        Assert.Equal(1, OperateMyDB.CountRow);
+        Assert.Single(Rows());
     }
 
     [Fact]
