@@ -115,23 +115,28 @@ namespace Remember_v
         }
 
         /// <summary>
-        /// Returns the text of the row due at the current second and deletes that row, so each note
-        /// fires once. The match is to the whole second, so a timer tick must fall within that
-        /// second.
+        /// The time of the previous ReadandPlay. It starts a second before the class is loaded, so
+        /// the first call also takes the note due in its own second.
+        /// </summary>
+        private static DateTime lastPlay = DateTime.Now.AddSeconds(-1);
+
+        /// <summary>
+        /// Returns the text of the row that fell due since the previous call and deletes that row,
+        /// so each note fires once, even when a timer tick misses the note's second.
         /// </summary>
         public static string ReadandPlay
         {
             get
             {
                 string ret = string.Empty;
+                DateTime now = DateTime.Now;
                 DataTable dt = GetData;
                 try
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         DateTime dt_rem = (DateTime)dt.Rows[i]["DateITime"];
-                        if (dt_rem.Hour == DateTime.Now.Hour && dt_rem.Minute == DateTime.Now.Minute && dt_rem.Second == DateTime.Now.Second &&
-                            dt_rem.Day == DateTime.Now.Day && dt_rem.Month == DateTime.Now.Month && dt_rem.Year == DateTime.Now.Year)
+                        if (dt_rem > lastPlay && dt_rem <= now)
                         {
                             // If several rows match, the last one's text is returned, but all of
                             // them are deleted.
@@ -139,6 +144,7 @@ namespace Remember_v
                             OperateMyDB.DeleteRowNumber((int)dt.Rows[i]["NumberID"]);
                         }
                     }
+                    lastPlay = now;
                     return ret;
                 }
                 catch

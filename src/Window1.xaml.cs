@@ -37,7 +37,7 @@ namespace Remember_v
             // Polls every 500 ms until the scan thread finishes, then stops itself.
             tmrForUpdate.Interval = 500;
             tmrForUpdate.Tick += new EventHandler(tmrForUpdate_Tick);
-            // One second matches ReadandPlay, which matches a row only to the exact second.
+            // Each second ReadandPlay takes the rows that fell due since its previous call.
             tmrForRememberFind.Interval = 1000;
             tmrForRememberFind.Start();
             tmrForRememberFind.Tick += new EventHandler(tmrForRememberFind_Tick);

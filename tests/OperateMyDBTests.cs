@@ -85,6 +85,19 @@ public class OperateMyDBTests : IDisposable
     }
 
     [Fact]
+    public void DueNote_InASecondThatGotNoTick_IsReturnedAtTheNextTick()
+    {
+        var now = StartOfRoomySecond();
+        Assert.Equal(string.Empty, OperateMyDB.ReadandPlay);
+        OperateMyDB.InsertRow("due in the skipped second", now.AddSeconds(1));
+
+        Thread.Sleep(now.AddSeconds(2.2) - DateTime.Now);
+
+        Assert.Equal("due in the skipped second", OperateMyDB.ReadandPlay);
+        Assert.Empty(Rows());
+    }
+
+    [Fact]
     public void NoServer_CallsFailWithoutThrowing()
     {
         server.Dispose();
