@@ -31,6 +31,10 @@ namespace Remember_v
                 // Any failure, including failing to open the connection, becomes false.
                 return false;
             }
+            finally
+            {
+                con.Close();
+            }
         }
         public static bool DeleteRowNumber(int index)
         {
@@ -48,6 +52,10 @@ namespace Remember_v
             catch
             {
                 return false;
+            }
+            finally
+            {
+                con.Close();
             }
         }
         public static bool UpdateRow(int number, string text, DateTime dt_rem)
@@ -68,6 +76,10 @@ namespace Remember_v
             catch
             {
                 return false;
+            }
+            finally
+            {
+                con.Close();
             }
         }
         public static System.Data.DataTable GetData
@@ -90,6 +102,7 @@ namespace Remember_v
                         con.Close();
                     }
                     catch { }
+                    finally { con.Close(); }
                 }
                 return data;
             }
@@ -110,6 +123,7 @@ namespace Remember_v
                     cmd.Connection.Close();
                 }
                 catch { return -1; }
+                finally { cmd.Connection.Close(); }
                 return rowCount;
             }
         }
