@@ -73,12 +73,16 @@ namespace Remember_v
                 // The date comes from one box and the time of day from the other. Milliseconds are
                 // dropped.
                 DateTime dt_rem = new DateTime(dt1.Year, dt1.Month, dt1.Day, dt2.Hour, dt2.Minute, dt2.Second);
-                // NumberID picks the record to change. The loaded table itself is not reloaded
-                // here.
+                // NumberID picks the record to change. A saved change is also written to the loaded
+                // table, so browsing back to this record shows it.
                 if (!OperateMyDB.UpdateRow((int)data.Rows[number_stor]["NumberID"], text.Text, dt_rem))
                     MessageBox.Show("Save error", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 else
+                {
+                    data.Rows[number_stor]["TextRemm"] = text.Text;
+                    data.Rows[number_stor]["DateITime"] = dt_rem;
                     MessageBox.Show("Save successfuly", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
+                }
             }
             catch
             {
