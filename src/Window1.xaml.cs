@@ -34,7 +34,7 @@ namespace Remember_v
             this.InitializeComponent();
             this.Closing += new CancelEventHandler(Window1_Closing);
 
-            // Polls every 500 ms until the scan thread finishes, then stops itself.
+            // Polls every 500 ms until the scan thread finds a next event, then stops itself.
             tmrForUpdate.Interval = 500;
             tmrForUpdate.Tick += new EventHandler(tmrForUpdate_Tick);
             // Each second ReadandPlay takes the rows that fell due since its previous call.
@@ -84,9 +84,9 @@ namespace Remember_v
 
         private void tmrForUpdate_Tick(Object sender, EventArgs e)
         {
-            // Shows a result only after the thread has ended. While it runs, or when the table is
-            // empty (MinValue), both boxes show "Empty".
-            if (!scan.IsAlive && NextActualDate != DateTime.MinValue)
+            // Shows a result only after the thread has ended. While it runs, when the table is
+            // empty (MinValue) or when no row is in the future (MaxValue), both boxes show "Empty".
+            if (!scan.IsAlive && NextActualDate != DateTime.MinValue && NextActualDate != DateTime.MaxValue)
             {
                 date2.Text = NextActualDate.Date.ToShortDateString();
                 time2.Text = NextActualDate.TimeOfDay.ToString();
