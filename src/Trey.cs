@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Media;
-using WinFormsShapes = System.Drawing;
 
 namespace Remember_v
 {
@@ -41,7 +40,7 @@ namespace Remember_v
             // notifyIcon
             // 
             this.notifyIcon.ContextMenuStrip = this.contextMenuStrip;
-            this.notifyIcon.Icon = ((WinFormsShapes.Icon)(resources.GetObject("notifyIcon.Icon")));
+            this.notifyIcon.Icon = ((System.Drawing.Icon)(resources.GetObject("notifyIcon.Icon")));
             this.notifyIcon.Text = "Remember v. 2.0";
             this.notifyIcon.Visible = true;
             // 
